@@ -19,7 +19,7 @@ namespace LorlaTec
             {
                 Process newProcess = new Process();
                 String strParameters = " -version";
-                newProcess.StartInfo.FileName = "\"java\"";
+                newProcess.StartInfo.FileName = "java";
                 newProcess.StartInfo.Arguments = strParameters;
                 newProcess.StartInfo.WorkingDirectory = Environment.CurrentDirectory;
                 newProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -54,7 +54,7 @@ namespace LorlaTec
                     // Paths are unquoted, which is why MainForm rejects spaces in the tools and
                     // ROM paths.
                     String strParameters = String.Format(" -jar {0} boot {1}", fiOat2Dex.FullName, fiBootOat.FullName);
-                    newProcess.StartInfo.FileName = "\"java\"";
+                    newProcess.StartInfo.FileName = "java";
                     newProcess.StartInfo.Arguments = strParameters;
                     newProcess.StartInfo.WorkingDirectory = Environment.CurrentDirectory;
                     newProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -95,7 +95,7 @@ namespace LorlaTec
                 {
                     Process newProcess = new Process();
                     String strParameters = String.Format(" -jar {0} {1} {2}", fiOat2Dex.FullName, fiOat.FullName, diBootOdex.FullName);
-                    newProcess.StartInfo.FileName = "\"java\"";
+                    newProcess.StartInfo.FileName = "java";
                     newProcess.StartInfo.Arguments = strParameters;
                     newProcess.StartInfo.WorkingDirectory = Environment.CurrentDirectory;
                     newProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;

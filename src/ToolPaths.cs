@@ -1,15 +1,16 @@
 using System;
+using System.IO;
 
 namespace LorlaTec
 {
     public static class ToolPaths
     {
         /// <summary>
-        /// BaseDirectory ends with a separator, so this is "&lt;exe folder&gt;tools"; the tools sit
-        /// next to the executable.
+        /// "&lt;exe folder&gt;\tools"; the tools sit next to the executable. BaseDirectory may or
+        /// may not end with a separator (a test host's does not), so the names are combined.
         /// </summary>
-        public static String TOOLS_PATH = AppDomain.CurrentDomain.BaseDirectory + "tools";
-        public static String WORKING_PATH = AppDomain.CurrentDomain.BaseDirectory + "working";
+        public static String TOOLS_PATH = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools");
+        public static String WORKING_PATH = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "working");
 
         public static String SEVENZIP_PATH = TOOLS_PATH + "\\7za.exe";
         public static String OAT2DEXJAR_PATH = TOOLS_PATH + "\\oat2dex.jar";
