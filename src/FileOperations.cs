@@ -215,10 +215,13 @@ namespace LorlaTec {
         DirectoryInfo diArmDir = new DirectoryInfo(strDestArmDir);
 
         try {
-          // The old apk and the arm folder are deleted only when both exist. If either is missing,
-          // nothing is deleted, and MoveTo throws if the apk is still there.
-          if (fiDestApk.Exists && diArmDir.Exists) {
+          // The old apk and the arm folder are each deleted when present, so a missing arm folder
+          // does not leave the old apk in the way of MoveTo.
+          if (fiDestApk.Exists) {
             fiDestApk.Delete();
+          }
+
+          if (diArmDir.Exists) {
             diArmDir.Delete(true);
           }
 
@@ -228,8 +231,8 @@ namespace LorlaTec {
           Logger.LogException(exc.Message, exc.StackTrace);
         }
 
-        // Success is judged by the destination file existing afterwards. If the move threw but the
-        // old apk was left in place, this still reports true.
+        // Success is judged by the destination file existing afterwards; the old apk is deleted
+        // before the move, so a move that throws reports false.
         FileInfo fiDestFile = new FileInfo(strDestApk);
         bIsMoved = fiDestFile.Exists;
       }

@@ -26,6 +26,7 @@ namespace LorlaTec
 
                 newProcess.Start();
                 newProcess.WaitForExit();
+                newProcess.Dispose();
             };
 
             Task myTask = new Task(action, "alpha");
@@ -60,6 +61,7 @@ namespace LorlaTec
                     newProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     newProcess.Start();
                     newProcess.WaitForExit();
+                    newProcess.Dispose();
                 };
 
                 Task myTask = new Task(action, "alpha");
@@ -102,6 +104,7 @@ namespace LorlaTec
 
                     newProcess.Start();
                     newProcess.WaitForExit();
+                    newProcess.Dispose();
                 };
 
                 Task myTask = new Task(action, "alpha");

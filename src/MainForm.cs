@@ -78,11 +78,17 @@ namespace LorlaTec
 
         /// <summary>
         /// Runs on the UI thread after DoWork ends, including when DoWork threw, so the buttons
-        /// come back and the working folder is removed in every case.
+        /// come back and the working folder is removed in every case; an error that ended DoWork
+        /// is logged and shown as the last line of the list.
         /// </summary>
         private void backgroundDeOdexWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             EnableControls(true);
+            if (e.Error != null)
+            {
+                Logger.LogException(e.Error.Message, e.Error.StackTrace);
+                UpdateUILog("Deodexing Failed - " + e.Error.Message);
+            }
             // With true the working folder is deleted and not recreated, leaving nothing behind
             // between runs.
             CleanWorkingDirectory(true);

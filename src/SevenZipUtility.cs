@@ -35,6 +35,7 @@ namespace LorlaTec
                             newProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                             newProcess.Start();
                             newProcess.WaitForExit();
+                            newProcess.Dispose();
                         };
 
                         Task myTask = new Task(action, "alpha");
@@ -105,6 +106,7 @@ namespace LorlaTec
                     newProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     newProcess.Start();
                     newProcess.WaitForExit();
+                    newProcess.Dispose();
                 };
 
                 Task myTask = new Task(action, "alpha");

@@ -1,6 +1,8 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 
 // The jobs share the program's working folder beside the test assembly.
@@ -86,11 +88,17 @@ namespace LorlaTec.Tests
                 string apk = rom.Archive("priv-app/Settings/Settings.apk");
                 rom.Write("priv-app/Settings/arm/Settings.odex", Rom.Oat("/system/priv-app/Settings/Settings.apk"));
 
+                string arm64Apk = rom.Archive("priv-app/Phone/Phone.apk");
+                rom.Write("priv-app/Phone/arm64/Phone.odex", Rom.Oat("/system/priv-app/Phone/Phone.apk"));
+
                 DirectoryInfo app = FileOperations.GetAllApps(new DirectoryInfo(rom["priv-app"])).Single();
 
                 Assert.Equal(0, DeOdexer.DeodexApp(app));
                 Assert.Equal(Rom.Dex("/system/priv-app/Settings/Settings.apk"), Rom.Entry(apk, "classes.dex"));
                 Assert.False(Directory.Exists(rom["priv-app/Settings/arm"]));
+                // With no arm folder the old apk is still replaced.
+                Assert.Equal(0, DeOdexer.DeodexApp(new DirectoryInfo(rom["priv-app/Phone"])));
+                Assert.Equal(Rom.Dex("/system/priv-app/Phone/Phone.apk"), Rom.Entry(arm64Apk, "classes.dex"));
             }
         }
 
@@ -154,6 +162,16 @@ namespace LorlaTec.Tests
                 string log = Directory.GetFiles(desktop).Single();
                 Assert.Matches(@"^DeodexLog - \d\d-\d\d-\d{4} \d\d-\d\d-\d\d\.txt$", Path.GetFileName(log));
                 Assert.Matches(@"^\d\d-\d\d-\d{4}:\d\d-\d\d-\d\d => 1 of 1 - Clock - SUCCESS$", File.ReadAllLines(log).Last());
+                File.Delete(log);
+
+                // A run that threw still ends with its error in the list and in the log.
+                using (var form = new MainForm())
+                {
+                    form.Show();
+                    typeof(MainForm).GetMethod("backgroundDeOdexWorker_RunWorkerCompleted", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(form, new object[] { null, new RunWorkerCompletedEventArgs(null, new IOException("Disk full"), false) });
+                }
+                Assert.EndsWith("=> Deodexing Failed - Disk full", File.ReadAllLines(Directory.GetFiles(desktop).Single()).Last());
             }
             finally
             {
