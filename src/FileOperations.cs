@@ -178,10 +178,10 @@ namespace LorlaTec {
       List<FileInfo[]> lstFrameworkApps = new List<FileInfo[]>();
 
       if (frameworkDirectory.Exists) {
-        DirectoryInfo diArm = new DirectoryInfo(ToolPaths.BOOT_OAT_DEX_PATH);
+        DirectoryInfo diBootDex = new DirectoryInfo(ToolPaths.BOOT_OAT_DEX_PATH);
 
-        if (diArm.Exists) {
-          FileInfo[] files = diArm.GetFiles("*.dex");
+        if (diBootDex.Exists) {
+          FileInfo[] files = diBootDex.GetFiles("*.dex");
 
           if (files != null && files.Length > 0) {
             foreach (FileInfo fi in files) {

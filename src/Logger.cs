@@ -8,15 +8,15 @@ namespace LorlaTec {
   /// called.
   /// </summary>
   public class Logger {
-    private static List<string> sbLog;
+    private static List<string> lstLog;
 
     public static void Log(string logEntry) {
-      if (sbLog == null) {
-        sbLog = new List<string>();
+      if (lstLog == null) {
+        lstLog = new List<string>();
       }
 
       if (!string.IsNullOrEmpty(logEntry)) {
-        sbLog.Add(getTime(true) + logEntry);
+        lstLog.Add(getTime(true) + logEntry);
       }
     }
 
@@ -24,22 +24,22 @@ namespace LorlaTec {
     /// Unlike Log, an exception entry is always recorded, even when the message is empty.
     /// </summary>
     public static void LogException(string exception, string stackTrace) {
-      if (sbLog == null) {
-        sbLog = new List<string>();
+      if (lstLog == null) {
+        lstLog = new List<string>();
       }
 
-      sbLog.Add(getTime(true) + "EXCEPTION: " + exception + ", ST: " + stackTrace);
+      lstLog.Add(getTime(true) + "EXCEPTION: " + exception + ", ST: " + stackTrace);
     }
 
     public static void WriteLog() {
       string strLogPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 
-      if (sbLog != null && sbLog.Count > 0) {
+      if (lstLog != null && lstLog.Count > 0) {
         // The file name changes every second, so two writes within the same second target the same
         // file, and the later one overwrites the earlier.
         string strLog = "DeodexLog - " + getTime(false) + ".txt";
 
-        File.WriteAllLines(strLogPath + @"\" + strLog, sbLog);
+        File.WriteAllLines(strLogPath + @"\" + strLog, lstLog);
       }
     }
 

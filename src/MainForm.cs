@@ -316,14 +316,14 @@ namespace LorlaTec
                 UpdateUILog(String.Empty);
                 foreach (DirectoryInfo d in AppList)
                 {
-                    int success = DeOdexer.DeodexApp(d);
-                    if (success == 0)
+                    int errorCode = DeOdexer.DeodexApp(d);
+                    if (errorCode == 0)
                     {
                         UpdateUILog(String.Format("{0} of {1} - {2} - SUCCESS", AppNumber, AppList.Count, d.Name));
                     }
                     else
                     {
-                        FailedMessage = DeOdexer.GetDeodexMessage(success);
+                        FailedMessage = DeOdexer.GetDeodexMessage(errorCode);
                         UpdateUILog(String.Format("{0} of {1} - {2} - FAILED - {3}", AppNumber, AppList.Count, d.Name, FailedMessage));
                     }
 
@@ -345,14 +345,14 @@ namespace LorlaTec
                 // Drops the last four characters, the extension, e.g. "services.jar" becomes
                 // "services", matching the working subfolder name. fi[0] must be the main archive.
                 String defApkName = fi[0].Name.Substring(0, fi[0].Name.Length - 4);                
-                int success = DeOdexer.DeodexFrameworkApp(fi);
-                if (success == 0)
+                int errorCode = DeOdexer.DeodexFrameworkApp(fi);
+                if (errorCode == 0)
                 {
                     UpdateUILog(String.Format("{0} of {1} - {2} - SUCCESS", AppNumber, FrameworkApps.Count, defApkName));
                 }
                 else
                 {
-                    FailedMessage = DeOdexer.GetDeodexMessage(success);
+                    FailedMessage = DeOdexer.GetDeodexMessage(errorCode);
                     UpdateUILog(String.Format("{0} of {1} - {2} - FAILED - {3}", AppNumber, FrameworkApps.Count, defApkName, FailedMessage));
                 }
 
@@ -368,14 +368,14 @@ namespace LorlaTec
             foreach (FileInfo[] fi in FrameworkApps)
             {
                 String defApkName = fi[0].Name.Substring(0, fi[0].Name.Length - 4);                
-                int success = DeOdexer.DeodexBootFrameworkApp(fi);
-                if (success == 0)
+                int errorCode = DeOdexer.DeodexBootFrameworkApp(fi);
+                if (errorCode == 0)
                 {
                     UpdateUILog(String.Format("{0} of {1} - {2} - SUCCESS", AppNumber, FrameworkApps.Count, defApkName));
                 }
                 else
                 {
-                    String FailedMessage = DeOdexer.GetDeodexMessage(success);
+                    String FailedMessage = DeOdexer.GetDeodexMessage(errorCode);
                     UpdateUILog(String.Format("{0} of {1} - {2} - FAILED - {3}", AppNumber, FrameworkApps.Count, defApkName, FailedMessage));
                 }
 
@@ -398,14 +398,14 @@ namespace LorlaTec
                 // Main jar first, so the name taken from index 0 is "framework".
                 FileInfo[] fiApp = new FileInfo[] { fiFramework, fiClasses2Dex };
                 String defApkName = fiApp[0].Name.Substring(0, fiApp[0].Name.Length - 4);                
-                int success = DeOdexer.DeodexClasses2(fiApp);
-                if (success == 0)
+                int errorCode = DeOdexer.DeodexClasses2(fiApp);
+                if (errorCode == 0)
                 {
                     UpdateUILog("Deodexing Classes2 - SUCCESS");
                 }
                 else
                 {
-                    String FailedMessage = DeOdexer.GetDeodexMessage(success);
+                    String FailedMessage = DeOdexer.GetDeodexMessage(errorCode);
                     UpdateUILog(String.Format("Deodexing Classes2 - FAILED - {0}", FailedMessage));
                 }
 

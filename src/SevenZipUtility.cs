@@ -62,9 +62,9 @@ namespace LorlaTec
         public static Boolean CompressDeodexedJar(string appName)
         {
             FileInfo fiClassesDex = new FileInfo(String.Format(ToolPaths.CLASSES_DEX_PATH, appName));
-            FileInfo fiTargetApk = new FileInfo(String.Format(ToolPaths.WORKING_JAR_PATH, appName));
+            FileInfo fiTargetJar = new FileInfo(String.Format(ToolPaths.WORKING_JAR_PATH, appName));
 
-            return CompressOut(fiClassesDex, fiTargetApk);
+            return CompressOut(fiClassesDex, fiTargetJar);
         }
 
         public static Boolean CompressDeodexedApk(string appName)
@@ -77,10 +77,10 @@ namespace LorlaTec
 
         public static Boolean CompressDeodexedClasses2(string appName)
         {
-            FileInfo fiTargetApk = new FileInfo(String.Format(ToolPaths.WORKING_JAR_PATH, appName));
-            FileInfo fiClassesDex = new FileInfo(String.Format(ToolPaths.CLASSES2_DEX_PATH, appName));
+            FileInfo fiTargetJar = new FileInfo(String.Format(ToolPaths.WORKING_JAR_PATH, appName));
+            FileInfo fiClasses2Dex = new FileInfo(String.Format(ToolPaths.CLASSES2_DEX_PATH, appName));
 
-            return CompressOut(fiClassesDex, fiTargetApk);
+            return CompressOut(fiClasses2Dex, fiTargetJar);
         }
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace LorlaTec
         private static Boolean CompressOut(FileInfo fiClassesDex, FileInfo fiApp)
         {
             FileInfo fiSevenZip = new FileInfo(ToolPaths.SEVENZIP_PATH);
-            String fiClasses2MD5 = getMD5Hash(fiApp);
+            String strAppMD5 = getMD5Hash(fiApp);
             if (fiSevenZip.Exists && fiClassesDex.Exists && fiApp.Exists)
             {                
                 Action<object> action = (object obj) =>
@@ -119,11 +119,11 @@ namespace LorlaTec
                 catch (Exception ex) { Logger.LogException(ex.Message, ex.StackTrace); }
             }
 
-            FileInfo fiNewApk = new FileInfo(fiApp.FullName);
-            String fiClasses2CurrentMD5 = getMD5Hash(fiNewApk);
-            Boolean md5Match = String.Equals(fiClasses2MD5, fiClasses2CurrentMD5);
+            FileInfo fiNewApp = new FileInfo(fiApp.FullName);
+            String strNewAppMD5 = getMD5Hash(fiNewApp);
+            Boolean md5Match = String.Equals(strAppMD5, strNewAppMD5);
 
-            return (fiNewApk.Exists && !md5Match);
+            return (fiNewApp.Exists && !md5Match);
         }
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace LorlaTec
         /// </summary>
         private static String getMD5Hash(FileInfo fiMD5)
         {
-            String apkhash = String.Empty;
+            String strHash = String.Empty;
             if (fiMD5.Exists)
             {
                 using (var md5 = MD5.Create())
@@ -141,12 +141,12 @@ namespace LorlaTec
                     {
                         var hash = md5.ComputeHash(stream);
                         // Lower-case hex without separators, e.g. bytes 0A 1B become "0a1b".
-                        apkhash = BitConverter.ToString(hash).Replace("-", "").ToLower();
+                        strHash = BitConverter.ToString(hash).Replace("-", "").ToLower();
                     }
                 }
             }
 
-            return apkhash;
+            return strHash;
         }
     }
 }
