@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
@@ -255,21 +256,21 @@ namespace LorlaTec
         private void DeodexSystemApps()
         {
             DirectoryInfo diApp = new DirectoryInfo(ROM_PATH + "\\app");
-            System.Collections.Generic.List<DirectoryInfo> BeforeAppList = FileOperations.GetAllApps(diApp);
+            List<DirectoryInfo> BeforeAppList = FileOperations.GetAllApps(diApp);
             DeodexApps(BeforeAppList, "System");
         }
 
         private void DeOdexPrivateApps()
         {
             DirectoryInfo diApp = new DirectoryInfo(ROM_PATH + "\\priv-app");
-            System.Collections.Generic.List<DirectoryInfo> BeforeAppList = FileOperations.GetAllApps(diApp);
+            List<DirectoryInfo> BeforeAppList = FileOperations.GetAllApps(diApp);
             DeodexApps(BeforeAppList, "Private");
         }
 
         private void DeOdexFrameworkApps()
         {
             DirectoryInfo diFramework = new DirectoryInfo(ROM_PATH + "\\framework");
-            System.Collections.Generic.List<FileInfo[]> BeforeFrameworkApplist = FileOperations.GetAllFrameworkApps(diFramework);
+            List<FileInfo[]> BeforeFrameworkApplist = FileOperations.GetAllFrameworkApps(diFramework);
 
             if (BeforeFrameworkApplist.Count > 0)
             {
@@ -285,7 +286,7 @@ namespace LorlaTec
         private void DeOdexBootFrameworkApps()
         {
             DirectoryInfo diFramework = new DirectoryInfo(ROM_PATH + "\\framework");
-            System.Collections.Generic.List<FileInfo[]> BeforeFrameworkApplist = FileOperations.GetAllBootFrameworkApps(diFramework);
+            List<FileInfo[]> BeforeFrameworkApplist = FileOperations.GetAllBootFrameworkApps(diFramework);
 
             if (BeforeFrameworkApplist.Count > 0)
             {
@@ -304,7 +305,7 @@ namespace LorlaTec
         /// Counts on screen are 1-based, e.g. the third of 12 apps shows "3 of 12 - Name -
         /// SUCCESS". A failure in one app is logged and the loop goes on.
         /// </summary>
-        private void DeodexApps(System.Collections.Generic.List<DirectoryInfo> AppList, String AppTypeLabel)
+        private void DeodexApps(List<DirectoryInfo> AppList, String AppTypeLabel)
         {
             int AppNumber = 1;
             String FailedMessage = String.Empty;
@@ -336,7 +337,7 @@ namespace LorlaTec
             }
         }
 
-        private void DeodexFrameworkApp(System.Collections.Generic.List<FileInfo[]> FrameworkApps)
+        private void DeodexFrameworkApp(List<FileInfo[]> FrameworkApps)
         {
             int AppNumber = 1;
             String FailedMessage = String.Empty;
@@ -362,7 +363,7 @@ namespace LorlaTec
             }
         }
 
-        private void DeodexBootFrameworkApp(System.Collections.Generic.List<FileInfo[]> FrameworkApps)
+        private void DeodexBootFrameworkApp(List<FileInfo[]> FrameworkApps)
         {
             int AppNumber = 1;
             foreach (FileInfo[] fi in FrameworkApps)
